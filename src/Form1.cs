@@ -55,11 +55,11 @@ namespace UHFReader288Demo
                     while (fInventory_EPC_List.Length > 34)
                     {
                         //判断数据中是否有地址和命令如92 EE 00标识符
-                        String strZhiling = Convert.ToString(fComAdr, 16).PadLeft(2, '0') + "EE00";
+                        String strZhiling = Convert.ToString(fComAdr, 16).PadLeft(2, '0').ToUpper() + "EE00";
 
-                        // The marker is the address byte, EE, 00 in hex, for example "00EE00" for
-                        // address 0. In a valid frame it follows the one-byte length, so it must
-                        // start at char 2.
+                        // The marker is the address byte, EE, 00 in upper-case hex as
+                        // ByteArrayToHexString writes it, for example "0AEE00" for address 0A. In a
+                        // valid frame it follows the one-byte length, so it must start at char 2.
                         int ss = fInventory_EPC_List.IndexOf(strZhiling);
 
                         // When the marker sits later, the two chars before it are taken as the
