@@ -25,6 +25,7 @@ public abstract class FormTest : IDisposable
     /// <summary>How the next dialogs are answered; by default with OK.</summary>
     protected Action<Form> Answer = d => d.DialogResult = DialogResult.OK;
     private readonly HashSet<Form> answered = new HashSet<Form>();
+    private readonly System.Windows.Forms.Timer dialogs = new System.Windows.Forms.Timer { Interval = 100 };
 
     protected FormTest()
     {
@@ -36,7 +37,6 @@ public abstract class FormTest : IDisposable
             "Module-1,127.0.0.11,02-00-5E-00-00-11,admin,admin", "Module-2,127.0.0.12,02-00-5E-00-00-12,admin,secret"));
         Form = new Form1();
         Form.Show();
-        var dialogs = new System.Windows.Forms.Timer { Interval = 100 };
         dialogs.Tick += (s, e) =>
         {
             foreach (Form open in new ArrayList(Application.OpenForms))
@@ -52,10 +52,14 @@ public abstract class FormTest : IDisposable
 
     public virtual void Dispose()
     {
-        if (Get<Button>("btDisConnect232").Enabled) Click("btDisConnect232");
-        if (Get<Button>("btDisConnectTcp").Enabled) Click("btDisConnectTcp");
-        Form.Close();
+        if (!Form.IsDisposed)
+        {
+            if (Get<Button>("btDisConnect232").Enabled) Click("btDisConnect232");
+            if (Get<Button>("btDisConnectTcp").Enabled) Click("btDisConnectTcp");
+            Form.Close();
+        }
         Form.Dispose();
+        dialogs.Dispose();
         Directory.Delete(Dir, true);
     }
 
@@ -140,8 +144,9 @@ public abstract class FormTest : IDisposable
     protected static bool WaitFor(Func<bool> done, int ms = 5000)
     {
         DateTime end = DateTime.Now.AddMilliseconds(ms);
-        while (!done() && DateTime.Now < end)
+        bool ok;
+        while (!(ok = done()) && DateTime.Now < end)
             Pump(20);
-        return done();
+        return ok;
     }
 }
