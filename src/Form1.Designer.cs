@@ -181,10 +181,11 @@ namespace UHFReader288Demo
             g = Group(tabPage_net, "AT mode", 5, 5, 200, 55);
             btGotoAT = Btn(g, "Enter", 10, 20, btGotoAT_Click);
             btExitAT = Btn(g, "Exit", 100, 20, btExitAT_Click);
-            g = Group(tabPage_net, "Module settings", 210, 5, 215, 55);
+            g = Group(tabPage_net, "Module settings", 210, 5, 235, 55);
             btLoadDefault = Btn(g, "Load defaults", 10, 20, btLoadDefault_Click);
             btSave = Btn(g, "Save and restart", 100, 20, btSave_Click);
-            btLoadDefault.Width = btSave.Width = 105;
+            btLoadDefault.Width = 105;
+            btSave.Width = 110;
             btSave.Left = 120;
             g = Group(tabPage_net, "IP settings", 5, 65, 420, 170);
             ipTB = Field(g, "IP", new TextBox(), 10, 15, 120);
@@ -205,7 +206,7 @@ namespace UHFReader288Demo
             tcpRomteHostTB.Text = "127.0.0.1";
             tcpRemotePortNUD = Field(g, "Remote port", new NumericUpDown { Maximum = 65535, Value = 6000 }, 145, 65, 120);
             btSetCnt = Btn(g, "Set", 10, 125, btSetCnt_Click);
-            MenuStrip menu = new MenuStrip { Dock = DockStyle.None, Location = new Point(430, 5) };
+            MenuStrip menu = new MenuStrip { Dock = DockStyle.None, Location = new Point(450, 5) };
             menu.Items.Add("Search", null, searchToolStripMenuItem_Click);
             menu.Items.Add("Config", null, configToolStripMenuItem_Click);
             menu.Items.Add("Clear", null, clearToolStripMenuItem_Click);
@@ -214,7 +215,7 @@ namespace UHFReader288Demo
             menu.Items.Add("Ping", null, pingToolStripMenuItem_Click);
             menu.Items.Add("Exit", null, exitToolStripMenuItem_Click);
             tabPage_net.Controls.Add(menu);
-            DeviceListView = Put(tabPage_net, new ListView { View = View.Details, FullRowSelect = true, MultiSelect = false, Height = 405 }, "", 430, 35, 440);
+            DeviceListView = Put(tabPage_net, new ListView { View = View.Details, FullRowSelect = true, MultiSelect = false, Height = 405 }, "", 450, 35, 420);
             DeviceListView.Columns.Add("Name", 150);
             DeviceListView.Columns.Add("IP", 120);
             DeviceListView.Columns.Add("MAC", 150);
@@ -324,6 +325,7 @@ namespace UHFReader288Demo
             foreach (string column in columns)
                 grid.Columns.Add(column.Replace(" ", "").Replace(".", ""), column);
             grid.Columns[1].Width = 250;
+            grid.Columns[2].Width = grid.Columns[3].Width = 140;
             return grid;
         }
 
