@@ -666,10 +666,10 @@ namespace UHFReader288Demo
                 ComboBox_PowerDbm.SelectedIndex = Convert.ToInt32(power);
             text_address.Text = Convert.ToString(fComAdr, 16).PadLeft(2, '0');
 
-            // The 4-bit band code is built from the top two bits of TrType, which become bits 3–2,
-            // and the top two bits of dminfre, which become bits 1–0. For example, TrType 0x80
-            // with dminfre 0x40 gives (0x80 >> 4) | 1 = 0x09.
-            mBaud = Convert.ToByte(((TrType & 0xc0) >> 4) | (dminfre >> 6));
+            // The 4-bit band code is built from the top two bits of dmaxfre, which become bits 3–2,
+            // and the top two bits of dminfre, which become bits 1–0, as btFreq_Click packs them.
+            // For example, dmaxfre 0xF1 with dminfre 0x00 gives (0xC0 >> 4) | 0 = 0x0C.
+            mBaud = Convert.ToByte(((dmaxfre & 0xc0) >> 4) | (dminfre >> 6));
             switch (mBaud)
             {
                 case 0x01:

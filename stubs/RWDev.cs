@@ -96,7 +96,7 @@ namespace UHF
             if (byte.TryParse(Environment.GetEnvironmentVariable("UHF_READER_TYPE"), NumberStyles.HexNumber, null, out model)
                 && Array.IndexOf(new byte[] { 0x8A, 0x8B, 0x0C, 0x20, 0x16, 0x21 }, model) >= 0)
                 readerType = model;
-            trType = (byte)(dmaxfre & 0xC0);
+            trType = 0x08; // the reader's protocol byte: it carries no band bits
             maxFre = dmaxfre;
             minFre = dminfre;
             rfPower = power;
