@@ -617,6 +617,8 @@ namespace UHFReader288Demo
 
         private void StartListening()
         {           // 设定最多10个排队连接请求
+            try
+            {
             int port = Convert.ToInt32(stcpport.Text);
             IPEndPoint ipendpoint = new IPEndPoint(IPAddress.Any, port);
             // The listening socket is stored in newsock so that btStop can close it. Closing it
@@ -627,6 +629,20 @@ namespace UHFReader288Demo
             newsock.Bind(ipendpoint);
             // 开始监听
             newsock.Listen(10);
+            }
+            catch
+            {
+                // A port that is not a number, out of range or in use: release the socket and
+                // let the user listen again.
+                if (newsock != null)
+                    newsock.Close();
+                Invoke((EventHandler)delegate
+                {
+                    stcpport.Enabled = true;
+                    btListen.Enabled = true;
+                });
+                return;
+            }
             // 程序运行停止为止
             while (true)
             {
@@ -824,7 +840,7 @@ namespace UHFReader288Demo
                     bttcpsend.Enabled = false;
                 }
             }
-            catch (SocketException)          // 没有找到服务器端
+            catch (Exception)          // 没有找到服务器端, or the port or IP text is not valid
             {
                 // 连接失败设置相关参数
                 tcpremoteIp.Enabled = true;
@@ -860,6 +876,12 @@ namespace UHFReader288Demo
                             ctctrecv.Select(ctctrecv.TextLength, 0);
                             ctctrecv.ScrollToCaret();
                         });
+                    }
+                    else
+                    {
+                        // Receive returns 0 when the server closes the connection, which ends
+                        // the link as an error does.
+                        throw new SocketException((int)SocketError.ConnectionReset);
                     }
                 }
                 catch (Exception)

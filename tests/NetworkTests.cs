@@ -183,6 +183,9 @@ public class TcpTestTests : FormTest
     [Fact]
     public void ServerListsClientsAndShowsWhatTheySend()
     {
+        Get<TextBox>("stcpport").Text = "abc";
+        Click("btListen");
+        Assert.True(WaitFor(() => Get<Button>("btListen").Enabled));
         int port = FreePort();
         Get<TextBox>("stcpport").Text = port.ToString();
         Click("btListen");
@@ -204,6 +207,9 @@ public class TcpTestTests : FormTest
     {
         var server = new TcpListener(IPAddress.Loopback, 0);
         server.Start();
+        Get<TextBox>("remotePort").Text = "x";
+        Click("bttcpconnect");
+        Assert.True(Get<Button>("bttcpconnect").Enabled);
         Get<TextBox>("remotePort").Text = ((IPEndPoint)server.LocalEndpoint).Port.ToString();
         Click("bttcpconnect");
         Assert.True(Get<Button>("bttcpsend").Enabled);
@@ -219,6 +225,9 @@ public class TcpTestTests : FormTest
             Click("bttcpdisconnect");
             Assert.True(Get<Button>("bttcpconnect").Enabled);
         }
+        Click("bttcpconnect");
+        server.AcceptSocket().Close();
+        Assert.True(WaitFor(() => Get<Button>("bttcpconnect").Enabled));
         server.Stop();
     }
 }
