@@ -78,7 +78,6 @@ namespace UHFReader288Demo
                 LenCMD = Convert.ToByte(LenCMD + 2);
                 fCmdRet = RWDev.TransparentCMD(ref fComAdr, l, LenCMD, ucCmd, ref ComAddr, response, frmcomportindex);
 
-                // If the second attempt's transport call itself fails, nothing is reported.
                 if (fCmdRet == 0)
                 {
                     if (Encoding.ASCII.GetString(response).IndexOf("ERROR") > 0 || ComAddr == 0)
@@ -89,11 +88,16 @@ namespace UHFReader288Demo
                     string strLog = "AT CMD success " ;
                     WriteLog(lrtxtLog, strLog, 0);
                 }
+                else
+                {
+                    string strLog = "AT CMD failed: " + GetReturnCodeDesc(fCmdRet);
+                    WriteLog(lrtxtLog, strLog, 1);
+                }
             }
             }
             catch (Exception err)
             {
-                err.ToString();
+                WriteLog(lrtxtLog, "AT CMD failed: " + err.Message, 1);
             }
 	    }
 
@@ -278,11 +282,15 @@ namespace UHFReader288Demo
                         return;
                     }
                 }
+                else
+                {
+                    string strLog = "AT CMD failed: " + GetReturnCodeDesc(fCmdRet);
+                    WriteLog(lrtxtLog, strLog, 1);
+                    return;
+                }
 
             }
 
-            // This success line is also written when the second attempt fails at the transport
-            // level.
             string strLog1 = "AT CMD success";
             WriteLog(lrtxtLog, strLog1, 0); 
             }
@@ -982,7 +990,7 @@ namespace UHFReader288Demo
             else
             {
                 string strLog = "Set save length failed: " + GetReturnCodeDesc(fCmdRet);
-                WriteLog(lrtxtLog, strLog, 0);
+                WriteLog(lrtxtLog, strLog, 1);
             }
             
         }
