@@ -17,12 +17,12 @@ namespace UHFReader288Demo
             btFlashROM, btFreq, BT_DBM, btGetRfPower, btBaudRate, btSetEPCandTIDLen, btGetEPCandTIDLen, btGetrunmodedata,
             btGettagbuffer, btClearBuffer, btReadBuff, btClearBuff, btRandCbuff, btGotoAT, btExitAT, btGetNet, btSetNet,
             btSetCnt, btLoadDefault, btSave, btListen, btStop, bttcpconnect, bttcpdisconnect, bttcpsend,
-            btIventoryG2, btCheckEASAlarm, btInventory6B, btStartBuff, btStartMactive;
+            btInventoryG2, btCheckEASAlarm, btInventory6B, btStartBuff, btStartMactive;
         private ComboBox ComboBox_COM, ComboBox_baud2, ComboBox_dminfre, ComboBox_dmaxfre, ComboBox_PowerDbm, ComboBox_baud,
             comboBox_maxtime, com_S, com_scantime, workasCB, tcpActiveCB, comboBox_EPC;
         private IpAddressTextBox ipServerIP, tcpremoteIp;
         private TextBox tb_Port, text_address, text_RDVersion, ipTB, subnetTB, gatewayTB, pDNSTB, altDNSTB, macTB,
-            tcpRomteHostTB, stcpport, stcprecv, remotePort, ctctsend, ctctrecv;
+            tcpRemoteHostTB, stcpport, stcprecv, remotePort, ctctsend, ctctrecv;
         private RadioButton radioButton_band1, radioButton_band2, radioButton_band3, radioButton_band4, radioButton_band8,
             radioButton_band12, Radio_beepEn, Radio_beepDis, rb_Opencheckant, rb_Closecheckant, rb128, rb496;
         private CheckBox CheckBox_SameFre, checkant1, checkant2, checkant3, checkant4, check_OutputRep1, check_OutputRep2,
@@ -202,8 +202,8 @@ namespace UHFReader288Demo
             tcpActiveCB = Field(g, "Connect", new ComboBox(), 145, 15, 120);
             Fill(tcpActiveCB, 0, "Passive", "Active");
             tcpLocalPortNUD = Field(g, "Local port", new NumericUpDown { Maximum = 65535, Value = 6000 }, 280, 15, 120);
-            tcpRomteHostTB = Field(g, "Remote host", new TextBox(), 10, 65, 120);
-            tcpRomteHostTB.Text = "127.0.0.1";
+            tcpRemoteHostTB = Field(g, "Remote host", new TextBox(), 10, 65, 120);
+            tcpRemoteHostTB.Text = "127.0.0.1";
             tcpRemotePortNUD = Field(g, "Remote port", new NumericUpDown { Maximum = 65535, Value = 6000 }, 145, 65, 120);
             btSetCnt = Btn(g, "Set", 10, 125, btSetCnt_Click);
             MenuStrip menu = new MenuStrip { Dock = DockStyle.None, Location = new Point(450, 5) };
@@ -242,7 +242,7 @@ namespace UHFReader288Demo
             ctctrecv = Put(g, new TextBox { Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Vertical, Height = 300 }, "", 10, 130, 410);
 
             // Kept for the tab-switch reset only; nothing in the form drives them, so they are not placed.
-            btIventoryG2 = new Button();
+            btInventoryG2 = new Button();
             btCheckEASAlarm = new Button();
             btInventory6B = new Button();
             btStartBuff = new Button();

@@ -33,7 +33,7 @@ namespace UHFReader288Demo
         private Socket newsock, m_client;
         private TcpClientTable tcplist = new TcpClientTable();
         // Size of the receive buffer for each TCP test connection.
-        private const int USER = 1024;
+        private const int RecvBufferSize = 1024;
 
         /// <summary>The TCP test server's connected clients, one slot each.</summary>
         private class TcpClientTable

@@ -35,7 +35,7 @@ namespace UHFReader288Demo
 
             string ATstr;
             ATstr = "AT!TC=0,";
-            ATstr = ATstr + Convert.ToString(workasCB.SelectedIndex) + "," + Convert.ToString(tcpActiveCB.SelectedIndex) + "," + tcpLocalPortNUD.Text + ",\"" + tcpRomteHostTB.Text + "\"," + tcpRemotePortNUD.Text + ",,";
+            ATstr = ATstr + Convert.ToString(workasCB.SelectedIndex) + "," + Convert.ToString(tcpActiveCB.SelectedIndex) + "," + tcpLocalPortNUD.Text + ",\"" + tcpRemoteHostTB.Text + "\"," + tcpRemotePortNUD.Text + ",,";
 
             byte[] cmdData = Encoding.ASCII.GetBytes(ATstr); ;
             fCmdRet = 0;
@@ -67,7 +67,7 @@ namespace UHFReader288Demo
                 ATstr = "AT!TC=0,";
                 // This second attempt puts the remote port inside the quotes and the remote host
                 // after them, which swaps the two fields used in the first attempt.
-                ATstr = ATstr + Convert.ToString(workasCB.SelectedIndex) + "," + Convert.ToString(tcpActiveCB.SelectedIndex) + "," + tcpLocalPortNUD.Text + ",\"" + tcpRemotePortNUD.Text + "\"," + tcpRomteHostTB.Text + ",,";
+                ATstr = ATstr + Convert.ToString(workasCB.SelectedIndex) + "," + Convert.ToString(tcpActiveCB.SelectedIndex) + "," + tcpLocalPortNUD.Text + ",\"" + tcpRemotePortNUD.Text + "\"," + tcpRemoteHostTB.Text + ",,";
 
                 cmdData = Encoding.ASCII.GetBytes(ATstr);
                 LenCMD = Convert.ToByte(ATstr.Length);
@@ -428,7 +428,7 @@ namespace UHFReader288Demo
             WriteLog(lrtxtLog, sLog, 0);
         }
 
-        private void ReflashDeviceListView(List<DeviceClass> deviceList)
+        private void RefreshDeviceListView(List<DeviceClass> deviceList)
         {
             DeviceListView.Items.Clear();
 
@@ -458,7 +458,7 @@ namespace UHFReader288Demo
             }
 
             DevList.Clear();
-            ReflashDeviceListView(DevList);
+            RefreshDeviceListView(DevList);
 
         }
 
@@ -470,7 +470,7 @@ namespace UHFReader288Demo
             DevControl.tagErrorCode result = DevControl.DM_SearchDevice(targetIP, 1500);
             if (result == DevControl.tagErrorCode.OK)
             {
-                ReflashDeviceListView(DevList);
+                RefreshDeviceListView(DevList);
                 return true;
             }
             MessageBox.Show(ErrorHandling.HandleError(result));
@@ -702,7 +702,7 @@ namespace UHFReader288Demo
             listenThread.Start();
         }
 
-        public static string ByteArrayToHexString2(byte[] data)
+        public static string ByteArrayToSpacedHexString(byte[] data)
         {
             StringBuilder sb = new StringBuilder(data.Length * 3);
             foreach (byte b in data)
@@ -718,7 +718,7 @@ namespace UHFReader288Demo
             // 创建个IP端口
             IPEndPoint ipendpoint = (IPEndPoint)mysk.RemoteEndPoint;
             // 创建缓存空间           
-            byte[] recv = new byte[USER];//创建一个临时数组空间保存接收过来的数据信息          
+            byte[] recv = new byte[RecvBufferSize];//创建一个临时数组空间保存接收过来的数据信息          
             IPAddress ip = ipendpoint.Address;
             int nport = ipendpoint.Port;
             int len = 0;
@@ -736,7 +736,7 @@ namespace UHFReader288Demo
                     {
                         byte[] data = new byte[len];
                         Array.Copy(recv, data, len);
-                        temp = ByteArrayToHexString2(data);
+                        temp = ByteArrayToSpacedHexString(data);
                         Invoke((EventHandler)delegate
                            {
                                stcprecv.AppendText(Environment.NewLine + ip.ToString() + ":" + Convert.ToString(nport) + " " + temp);
@@ -877,7 +877,7 @@ namespace UHFReader288Demo
                     {
                         byte[] data = new byte[len];
                         Array.Copy(recv, data, len);
-                        string temp = ByteArrayToHexString2(data);
+                        string temp = ByteArrayToSpacedHexString(data);
                         Invoke((EventHandler)delegate
                         {
                             ctctrecv.AppendText(Environment.NewLine + ip.ToString() + ":" + Convert.ToString(nport) + " " + temp);
@@ -924,7 +924,7 @@ namespace UHFReader288Demo
                 // sent as AB C0.
                 if (ss.Length % 2 != 0)
                     ss += "0";
-                byte[] data = new byte[USER];
+                byte[] data = new byte[RecvBufferSize];
                 data = HexStringToByteArray(ss);
                 m_client.Send(data);
             }

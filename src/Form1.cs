@@ -27,7 +27,7 @@ namespace UHFReader288Demo
             String datetime_End1 = "", datetime_End2 = "", datetime_End3 = "", datetime_End4 = "", datetime_End5 = "", datetime_End6 = "";
             String EPCID="",ReaderID="";
             int total_datalen = 0;
-            string strEPCLen;
+            string EPC;
             DataGridViewRow newRow = new DataGridViewRow();
             int fast_time = Environment.TickCount;
 
@@ -123,7 +123,7 @@ namespace UHFReader288Demo
                             ReaderID = Convert.ToString(Convert.ToInt32(strEPC.Substring(28, 2), 16), 2).PadLeft(4, '0');
                             // The EPC is what lies between the 15-byte header and the 2-byte CRC.
                             // For example, a 44-char frame yields 44 - 34 = 10 hex chars.
-                            strEPCLen = strEPC.Substring(30, strEPC.Length - 34);
+                            EPC = strEPC.Substring(30, strEPC.Length - 34);
 
                             // The grid holds one row per EPC. A repeat read updates the last-seen
                             // time, the ReaderID and the EPCID, and the first-seen column keeps
@@ -131,7 +131,7 @@ namespace UHFReader288Demo
                             bool Find_EQ = false;
                             for (int nn = 0; nn < dataGridView2.RowCount; nn++)
                             {
-                                if (dataGridView2.Rows[nn].Cells[1].Value != null && strEPCLen == dataGridView2.Rows[nn].Cells[1].Value.ToString())   //如果EPC存在的话，则只修改读取器的ID
+                                if (dataGridView2.Rows[nn].Cells[1].Value != null && EPC == dataGridView2.Rows[nn].Cells[1].Value.ToString())   //如果EPC存在的话，则只修改读取器的ID
                                 {
                                     newRow = dataGridView2.Rows[nn];
                                     newRow.Cells[3].Value = "20" + datetime_End1 + "-" + datetime_End2 + "-" + datetime_End3 + " " + datetime_End4 + ":" + datetime_End5 + ":" + datetime_End6;
@@ -145,7 +145,7 @@ namespace UHFReader288Demo
                             if (Find_EQ == false)    //EPC不存在，末尾新加一条记录
                             {
                                 // The first column is a 1-based running row number.
-                                string[] row2 = new string[]{ (dataGridView2.RowCount+1).ToString(),  strEPCLen, "20" + datetime_High1 + "-" + datetime_High2 + "-" + datetime_High3 + " " + datetime_High4 + ":" + datetime_High5 + ":" + datetime_High6,
+                                string[] row2 = new string[]{ (dataGridView2.RowCount+1).ToString(),  EPC, "20" + datetime_High1 + "-" + datetime_High2 + "-" + datetime_High3 + " " + datetime_High4 + ":" + datetime_High5 + ":" + datetime_High6,
                                         "20" + datetime_End1 + "-" + datetime_End2 + "-" + datetime_End3 + " " + datetime_End4 + ":" + datetime_End5 + ":" + datetime_End6, ReaderID, EPCID};
                                 dataGridView2.Rows.Insert(dataGridView2.RowCount, row2);
                             }
@@ -197,9 +197,9 @@ namespace UHFReader288Demo
             if (fIsInventoryScan == true)
             {
                 toStopThread = true;
-                btIventoryG2.Enabled = false;
-                btIventoryG2.BackColor = System.Drawing.Color.Transparent;
-                btIventoryG2.Text = "Start";
+                btInventoryG2.Enabled = false;
+                btInventoryG2.BackColor = System.Drawing.Color.Transparent;
+                btInventoryG2.Text = "Start";
             }
 
             if (fIsBuffScan == true)
@@ -219,13 +219,13 @@ namespace UHFReader288Demo
             timer_Buff.Enabled = false;
             timer_RealTime.Enabled = false;
 
-            btIventoryG2.Text = "Start";
+            btInventoryG2.Text = "Start";
             btGetrunmodedata.Text = "Start";
             btCheckEASAlarm.Text = "Detect";
             btStartBuff.Text = "Start";
             btStartMactive.Text = "Start";
             pictureBox2.Visible = false;
-            btIventoryG2.BackColor = System.Drawing.Color.Transparent;
+            btInventoryG2.BackColor = System.Drawing.Color.Transparent;
             btGetrunmodedata.BackColor = System.Drawing.Color.Transparent;
             btStartBuff.BackColor = System.Drawing.Color.Transparent;
             btStartMactive.BackColor = System.Drawing.Color.Transparent;
@@ -429,7 +429,7 @@ namespace UHFReader288Demo
             byte[] version = new byte[2];
             byte readertype = 0;
             byte MaxScanTime = 0;
-            byte mBaud = 0;
+            byte band = 0;
             byte dmaxfre = 0;
             byte dminfre = 0;
             byte power = 0;
@@ -669,8 +669,8 @@ namespace UHFReader288Demo
             // The 4-bit band code is built from the top two bits of dmaxfre, which become bits 3–2,
             // and the top two bits of dminfre, which become bits 1–0, as btFreq_Click packs them.
             // For example, dmaxfre 0xF1 with dminfre 0x00 gives (0xC0 >> 4) | 0 = 0x0C.
-            mBaud = Convert.ToByte(((dmaxfre & 0xc0) >> 4) | (dminfre >> 6));
-            switch (mBaud)
+            band = Convert.ToByte(((dmaxfre & 0xc0) >> 4) | (dminfre >> 6));
+            switch (band)
             {
                 case 0x01:
                     radioButton_band1.Checked = true;

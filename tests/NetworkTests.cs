@@ -67,7 +67,7 @@ public class NetworkModuleTests : FormTest
         Click("btSetCnt");
         Assert.Empty(Dialogs);
         Assert.DoesNotContain("failed", Log);
-        Get<TextBox>("tcpRomteHostTB").Text = "remote";
+        Get<TextBox>("tcpRemoteHostTB").Text = "remote";
         Click("btSetCnt");
         Assert.Equal(new[] { "Set failed!" }, Dialogs);
         Click("btExitAT");
