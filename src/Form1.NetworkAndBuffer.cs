@@ -28,7 +28,6 @@ namespace UHFReader288Demo
 
             byte l;
             byte LenCMD = 0;
-            byte[] data = new byte[100];
             byte[] ucCmd = new byte[100];
             byte ComAddr = 0;
             byte[] response = new byte[1000];
@@ -37,7 +36,7 @@ namespace UHFReader288Demo
             ATstr = "AT!TC=0,";
             ATstr = ATstr + Convert.ToString(workasCB.SelectedIndex) + "," + Convert.ToString(tcpActiveCB.SelectedIndex) + "," + tcpLocalPortNUD.Text + ",\"" + tcpRemoteHostTB.Text + "\"," + tcpRemotePortNUD.Text + ",,";
 
-            byte[] cmdData = Encoding.ASCII.GetBytes(ATstr); ;
+            byte[] cmdData = Encoding.ASCII.GetBytes(ATstr);
             fCmdRet = 0;
 
 
@@ -110,12 +109,11 @@ namespace UHFReader288Demo
                 SeriaATflag = false;
                 byte l;
                 byte LenCMD;
-                byte[] data = new byte[100];
                 byte[] ucCmd = new byte[100];
                 byte ComAddr = 0;
                 byte[] response = new byte[1000];
 
-                string ATstr; ;
+                string ATstr;
                 string rcvStr;
 
                 ATstr = "AT!IC?";
@@ -232,7 +230,6 @@ namespace UHFReader288Demo
 
             byte l;
             byte LenCMD = 0;
-            byte[] data = new byte[100];
             byte[] ucCmd = new byte[100];
             byte ComAddr = 0;
             byte[] response = new byte[1000];
@@ -260,7 +257,6 @@ namespace UHFReader288Demo
             if (Encoding.ASCII.GetString(response).IndexOf("ERROR") > 0 || ComAddr == 0)
             {
                 Thread.Sleep(500);
-                ATstr = "";
                 ATstr = "AT!IC=0,";
                 // The second attempt leaves the subnet field empty, sends the rest again, and
                 // waits up to 60 for a reply instead of 30.
@@ -306,12 +302,11 @@ namespace UHFReader288Demo
             {
                 byte l;
                 byte LenCMD;
-                byte[] data = new byte[100];
                 byte[] ucCmd = new byte[100];
                 byte ComAddr = 0;
                 byte[] response = new byte[1000];
 
-                string ATstr; ;
+                string ATstr;
 
                 ATstr = "AT!LD";
                 byte[] cmdData = Encoding.ASCII.GetBytes(ATstr);
@@ -352,7 +347,6 @@ namespace UHFReader288Demo
             {
                 byte l;
                 byte LenCMD;
-                byte[] data = new byte[100];
                 byte[] ucCmd = new byte[100];
                 byte ComAddr = 0;
                 byte[] response = new byte[1000];
@@ -436,7 +430,7 @@ namespace UHFReader288Demo
             {
 
                 // DeviceIP is stored as a uint and is turned into an address only for display.
-                IPAddress ipAddress = (IPAddress)getIPAddress(dev.DeviceIP);
+                IPAddress ipAddress = getIPAddress(dev.DeviceIP);
                 ListViewItem li = new ListViewItem(new string[] { dev.DeviceName,
                                                                   ipAddress.ToString(),
                                                                   dev.DeviceMac,
@@ -682,9 +676,8 @@ namespace UHFReader288Demo
                     }
                     Thread clientThread = new Thread(new ParameterizedThreadStart(ServiceClient));
                     clientThread.IsBackground = true;
-                    Object obj = (Object)(client);
                     // 启动线程
-                    clientThread.Start(obj);
+                    clientThread.Start(client);
                 }
                 catch
                 {
@@ -924,8 +917,7 @@ namespace UHFReader288Demo
                 // sent as AB C0.
                 if (ss.Length % 2 != 0)
                     ss += "0";
-                byte[] data = new byte[RecvBufferSize];
-                data = HexStringToByteArray(ss);
+                byte[] data = HexStringToByteArray(ss);
                 m_client.Send(data);
             }
         }

@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.IO.Ports;
 using UHF;
-using Color = System.Drawing.Color;
 
 namespace UHFReader288Demo
 {
@@ -29,8 +28,6 @@ namespace UHFReader288Demo
             int total_datalen = 0;
             string EPC;
             DataGridViewRow newRow = new DataGridViewRow();
-            int fast_time = Environment.TickCount;
-
             //调用 ReadActiveModeData(ref fScanTime) 函数启动获取主动上传模式卡数据
             fCmdRet = RWDev.ReadActiveModeData(data, ref total_datalen, frmcomportindex);
 
@@ -164,7 +161,6 @@ namespace UHFReader288Demo
                 }
             }
 
-            fast_time = Environment.TickCount - fast_time;
             lxLed_Num.Text = dataGridView2.RowCount.ToString();
             // This guards the division against a zero elapsed time. The rate is valid frames per
             // second since Start, using the millisecond tick count.
