@@ -157,7 +157,7 @@ public class DeviceManagerTests : FormTest
         Call("clearToolStripMenuItem_Click");
         Assert.Empty(List.Items);
         Call("exitToolStripMenuItem_Click");
-        Assert.Equal(DevControl.tagErrorCode.NotInitialized, DevControl.DM_SearchDevice(0xFFFFFFFF, 0));
+        Assert.Equal(DevControl.tagErrorCode.NotInitialized, DevControl.DM_SearchDevice(UHFReader288Demo.DeviceClass.Broadcast, 0));
     }
 
     [Fact]
